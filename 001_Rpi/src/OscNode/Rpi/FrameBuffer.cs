@@ -53,6 +53,7 @@ namespace OscNode.Rpi
         public void Dispose()
         {
             nativeFrameBuffer?.Dispose();
+            nativeFrameBuffer = null;
         }
         [OscMethod]
         public override void Unbind()

@@ -1,0 +1,6 @@
+namespace OscNode
+{
+    public interface IObject
+    {
+    }
+}
