@@ -84,32 +84,21 @@ static int stub_open(const char *path, int flags, mode_t mode)
     return real_open(path, flags, mode);
 }
 
-static mode_t open_mode(int flags, va_list args)
-{
-    return (flags & O_CREAT) || (flags & O_TMPFILE) == O_TMPFILE ? va_arg(args, mode_t) : 0;
-}
-
 int open(const char *path, int flags, ...)
 {
     va_list args;
-    mode_t mode;
+    mode_t mode = 0;
 
     va_start(args, flags);
-    mode = open_mode(flags, args);
+    if ((flags & O_CREAT) || (flags & O_TMPFILE) == O_TMPFILE)
+    {
+        mode = va_arg(args, mode_t);
+    }
     va_end(args);
     return stub_open(path, flags, mode);
 }
 
-int open64(const char *path, int flags, ...)
-{
-    va_list args;
-    mode_t mode;
-
-    va_start(args, flags);
-    mode = open_mode(flags, args);
-    va_end(args);
-    return stub_open(path, flags, mode);
-}
+int open64(const char *path, int flags, ...) __attribute__((alias("open")));
 
 int ioctl(int fd, unsigned long request, ...)
 {
