@@ -46,9 +46,9 @@ namespace OscNode.Tests
             }
         }
 
-        private static FrameBuffer Bind(Clock clock, IColorBuffer buffer)
+        private static FrameBuffer Bind(Clock clock, IColorBuffer buffer, bool enabled = true)
         {
-            var frameBuffer = new FrameBuffer();
+            var frameBuffer = new FrameBuffer { Enabled = enabled };
             frameBuffer.TimingSource.Target = clock;
             frameBuffer.Buffer.Target = buffer;
             frameBuffer.Bind();
@@ -63,8 +63,7 @@ namespace OscNode.Tests
         {
             SetDevice(width, height, bitsPerPixel);
             var clock = new Clock();
-            var frameBuffer = Bind(clock, buffer);
-            frameBuffer.Enabled = enabled;
+            var frameBuffer = Bind(clock, buffer, enabled);
             AwaitPulse(clock);
             var memory = File.ReadAllBytes(Memory);
             clock.Unbind();
@@ -124,8 +123,13 @@ namespace OscNode.Tests
             File.WriteAllBytes(Memory, new byte[6]);
             AwaitPulse(clock);
             Assert.Equal(new byte[6], File.ReadAllBytes(Memory));
+            clock.Unbind();
 
+            // a clock not yet pulsing, as FrameBuffer.Bind takes pulses before it opens the device
+            clock = new Clock();
+            frameBuffer.TimingSource.Target = clock;
             frameBuffer.Bind();
+            clock.Bind();
             AwaitPulse(clock);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, File.ReadAllBytes(Memory));
             clock.Unbind();
