@@ -7,11 +7,8 @@ namespace Rug.Loading
     [AttributeUsage(AttributeTargets.Class)]
     public class NameAttribute : Attribute
     {
-        public string Name { get; }
-
         public NameAttribute(string name)
         {
-            Name = name;
         }
     }
 

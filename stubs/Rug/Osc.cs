@@ -9,15 +9,12 @@ namespace Rug.Osc
     {
         private readonly object[] arguments;
 
-        public string Address { get; }
-
         public int Count => arguments.Length;
 
         public object this[int index] => arguments[index];
 
         public OscMessage(string address, params object[] arguments)
         {
-            Address = address;
             this.arguments = arguments;
         }
     }

@@ -5,7 +5,6 @@ namespace OscNode
     /// </summary>
     public class ObjectBinding<T> where T : class
     {
-        public ObjectBase Owner { get; }
         /// <summary>
         /// The node that the host names
         /// </summary>
@@ -14,9 +13,9 @@ namespace OscNode
         /// The bound node, from <see cref="Bind"/> until <see cref="Unbind"/>
         /// </summary>
         public T Value { get; private set; }
+        /// <param name="owner">The node that this binding belongs to</param>
         public ObjectBinding(ObjectBase owner)
         {
-            Owner = owner;
         }
         public void Bind()
         {

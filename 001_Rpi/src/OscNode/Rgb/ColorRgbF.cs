@@ -1,11 +1,8 @@
-using System.Runtime.InteropServices;
-
 namespace OscNode.Rgb
 {
     /// <summary>
     /// A colour as floats R, G, B from 0 to 1
     /// </summary>
-    [StructLayout(LayoutKind.Sequential)]
     public struct ColorRgbF
     {
         public float R, G, B;
