@@ -102,12 +102,13 @@ namespace OscNode.Tests
         }
 
         [Fact]
-        public void NothingIsWrittenWhenDisabledWithoutBufferOrWhenTheSizesDiffer()
+        public void NothingIsWrittenWhenDisabledWithoutBufferOrWhenTheSizesDifferOrTheFormatIsUnknown()
         {
             var buffer = Buffer(new ColorRgba { R = 1, G = 2, B = 3, A = 4 }, new ColorRgba { R = 5, G = 6, B = 7, A = 8 });
             Assert.Equal(new byte[8], WriteOnce(2, 1, 32, buffer, enabled: false));
             Assert.Equal(new byte[8], WriteOnce(2, 1, 32, null));
             Assert.Equal(new byte[8], WriteOnce(1, 2, 32, buffer));
+            Assert.Equal(new byte[4], WriteOnce(2, 1, 16, buffer));
         }
 
         [Fact]
@@ -123,13 +124,8 @@ namespace OscNode.Tests
             File.WriteAllBytes(Memory, new byte[6]);
             AwaitPulse(clock);
             Assert.Equal(new byte[6], File.ReadAllBytes(Memory));
-            clock.Unbind();
 
-            // a clock not yet pulsing, as FrameBuffer.Bind takes pulses before it opens the device
-            clock = new Clock();
-            frameBuffer.TimingSource.Target = clock;
             frameBuffer.Bind();
-            clock.Bind();
             AwaitPulse(clock);
             Assert.Equal(new byte[] { 1, 2, 3, 4, 5, 6 }, File.ReadAllBytes(Memory));
             clock.Unbind();
@@ -138,12 +134,18 @@ namespace OscNode.Tests
         }
 
         [Fact]
-        public void BindWithoutDeviceFails()
+        public void BindWithoutDeviceFailsAndPulsesWriteNothing()
         {
-            File.Delete(Path.Combine(Device, "geometry"));
+            SetDevice(2, 1, 24);
+            var clock = new Clock();
+            var rebound = Bind(clock, Buffer(new ColorRgb { R = 1, G = 2, B = 3 }, new ColorRgb { R = 4, G = 5, B = 6 }));
             var frameBuffer = new FrameBuffer();
-            frameBuffer.TimingSource.Target = new Clock();
+            frameBuffer.TimingSource.Target = clock;
+            File.Delete(Path.Combine(Device, "geometry"));
             Assert.Equal("Could not aquire framebuffer", Assert.Throws<Exception>(frameBuffer.Bind).Message);
+            Assert.Equal("Could not aquire framebuffer", Assert.Throws<Exception>(rebound.Bind).Message);
+            AwaitPulse(clock);
+            clock.Unbind();
         }
     }
 }

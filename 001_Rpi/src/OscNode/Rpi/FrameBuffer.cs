@@ -48,6 +48,7 @@ namespace OscNode.Rpi
                 return;
             }
             nativeFrameBuffer?.Dispose();
+            nativeFrameBuffer = null;
             nativeFrameBuffer = new NativeFrameBuffer();
         }
         public void Dispose()
@@ -71,6 +72,10 @@ namespace OscNode.Rpi
                 return;
             }
             if (Available == false)
+            {
+                return;
+            }
+            if (nativeFrameBuffer == null)
             {
                 return;
             }

@@ -73,7 +73,7 @@ namespace OscNode.Rpi
                 throw new Exception("Could not aquire framebuffer");
             }
             PixelStride = (BitsPerPixel / 8);
-            Format = (FrameBufferFormat)PixelStride;
+            Format = Enum.IsDefined(typeof(FrameBufferFormat), PixelStride) ? (FrameBufferFormat)PixelStride : FrameBufferFormat.Unknown;
             Size = LineLength * Height;
             Pointer = Map(handle, Size);
             if (AquireGraphicsMode() == -1)
