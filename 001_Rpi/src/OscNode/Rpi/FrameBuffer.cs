@@ -47,8 +47,7 @@ namespace OscNode.Rpi
             {
                 return;
             }
-            nativeFrameBuffer?.Dispose();
-            nativeFrameBuffer = null;
+            Dispose();
             nativeFrameBuffer = new NativeFrameBuffer();
         }
         public void Dispose()
