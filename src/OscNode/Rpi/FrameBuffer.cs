@@ -24,8 +24,7 @@ namespace OscNode.Rpi
         private ColorRgba[] colorRgba = new ColorRgba[0];
         public FrameBuffer()
         {
-            var platform = Environment.OSVersion.Platform;
-            if (platform  == PlatformID.Unix) 
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
             {
                 Available = true;
             }
